@@ -1,0 +1,14 @@
+using Rhino.UI.Controls;
+
+namespace Commands.ScriptManager
+{
+  /// <summary>
+  /// Empty subclass of ControlGridLayout with no behavior of its own.
+  /// </summary>
+  class ScriptManagerGrid : ControlGridLayout
+  {
+    public ScriptManagerGrid() : base()
+    {
+    }
+  }
+}
