@@ -70,7 +70,7 @@ namespace Garage
         private int TintCost = 1000;
 
 
-        public Dealership(Garage.Main script, Vector3 position, List<Vector3> car_spawn_positions, List<float> car_rotations, string name)
+        public Dealership(Main script, Vector3 position, List<Vector3> car_spawn_positions, List<float> car_rotations, string name)
         {
             this.script = script;
             this.Position = position;

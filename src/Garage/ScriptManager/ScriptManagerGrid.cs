@@ -1,6 +1,6 @@
 using Rhino.UI.Controls;
 
-namespace Commands.ScriptManager
+namespace Garage.ScriptManager
 {
   /// <summary>
   /// Empty subclass of ControlGridLayout with no behavior of its own.

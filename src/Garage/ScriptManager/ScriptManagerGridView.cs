@@ -1,7 +1,7 @@
 using Eto.Forms;
 using System.Linq;
 
-namespace Commands.ScriptManager
+namespace Garage.ScriptManager
 {
   /// <summary>
   /// Single-selection list of scripts bound to the view model's collection and selection.

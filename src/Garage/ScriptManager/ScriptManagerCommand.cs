@@ -3,7 +3,7 @@ using Rhino.Commands;
 using Rhino.Input.Custom;
 using Rhino.UI;
 
-namespace Commands.ScriptManager
+namespace Garage.ScriptManager
 {
   public class ScriptManagerCommand : Command
   {

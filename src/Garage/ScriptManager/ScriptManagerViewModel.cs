@@ -6,7 +6,7 @@ using System.Linq;
 using Eto.Forms;
 using Eto.Drawing;
 
-namespace Commands.ScriptManager
+namespace Garage.ScriptManager
 {
   /// <summary>
   /// Holds the script collection, the grid selection and the commands for the panel's buttons and

@@ -7,7 +7,7 @@ using Rhino.UI.Controls;
 using Eto.Drawing;
 
 
-namespace Commands.ScriptManager
+namespace Garage.ScriptManager
 {
   /// <summary>
   /// The fixed GUID is the panel id Rhino uses to open, close and query this panel.
