@@ -36,6 +36,7 @@ namespace Garage.ScriptManager
       this.BindDataContext(
         c => c.SelectedRows,
         (ScriptManagerViewModel m) => m.SelectedRows,
+        DualBindingMode.TwoWay,
         Enumerable.Empty<int>()
       );
 
@@ -117,7 +118,7 @@ namespace Garage.ScriptManager
 
       var cell = GetCellAt(args.Location);
       // Only a double-click on a data cell runs a script; the header and empty space are ignored.
-      if (null != cell && cell.Type == GridCellType.Cell)
+      if (null != cell && cell.Type == GridCellType.Data)
       {
         Application.Instance.AsyncInvoke(() => ViewModel.RunPythonScript());
       }

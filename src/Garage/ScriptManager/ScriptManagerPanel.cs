@@ -21,6 +21,12 @@ namespace Garage.ScriptManager
       get { return typeof(ScriptManagerPanel).GUID; }
     }
 
+    public static void Register()
+    {
+      // Registered once, not per document: the script folder belongs to the application.
+      Panels.RegisterPanel(GaragePlugin.Instance, typeof(ScriptManagerPanel), "ScriptManager", System.Reflection.Assembly.GetExecutingAssembly(), $"{nameof(Garage)}.Resources.ScriptManager.svg", PanelType.System);
+    }
+
     public ScriptManagerPanel()
     {
       // Serial 0 means no document is tied to this panel.

@@ -18,7 +18,11 @@ namespace Garage.ScriptManager
     {
       this.DocumentSerialNumber = documentSerialNumber;
       Collection = new ScriptCollection();
+      m_watcher = new ScriptFolderWatcher(Collection.ScriptFolder, true);
+      m_watcher.Changed += () => { Collection.LoadCollecton(); RaisePropertyChanged(nameof(FilterText)); };
     }
+
+    readonly ScriptFolderWatcher m_watcher;
 
     public uint DocumentSerialNumber { get; private set; }
     public ScriptCollection Collection { get; }
@@ -69,10 +73,10 @@ namespace Garage.ScriptManager
 
     public string ScriptPath
     {
-      get { return Collection.ScriptPath; }
+      get { return Collection.ScriptFolder; }
       // Setting a folder reloads the list and saves it; a bad path ends up as Documents, which the
       // label then shows.
-      set { Collection.ScriptPath = value; RaisePropertyChanged(nameof(ScriptPath)); }
+      set { Collection.ScriptFolder = value; m_watcher.Folder = Collection.ScriptFolder; RaisePropertyChanged(nameof(ScriptPath)); }
     }
 
     /// <summary>
@@ -194,6 +198,12 @@ namespace Garage.ScriptManager
       }
     }
 
+
+    public static Image SvgImageFromResource(string resource)
+    {
+      using (var reader = new System.IO.StreamReader(typeof(ScriptManagerViewModel).Assembly.GetManifestResourceStream(resource)))
+        return Rhino.UI.DrawingUtilities.BitmapFromSvg(reader.ReadToEnd(), 24, 24).ToEto();
+    }
 
     private Image ButtonImageFromResource(string resource)
     {
