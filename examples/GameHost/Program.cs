@@ -1,7 +1,7 @@
 // Short start for the game script: the script host (the stand-in's ScriptHost) starts the scripts of Garage.dll in a
 // game folder holding the shipped data files, and each input line is the player's action (see DESIGN.md):
 // tick [n], wait seconds, key K (Shift+/Control+), up/down/left/right/accept/back, input [text], goto x y z,
-// player Franklin|Michael|Trevor, money n, wanted n, mask on|off, time hour, spawn model, enter, leave, damage,
+// player Franklin|Michael|Trevor, money n, wanted n, mask on|off, mission on|off, time hour, spawn model, enter, leave, damage,
 // destroy, die, status. Lines starting with # are comments. Each line is echoed after "> ".
 using System;
 using System.Globalization;
@@ -85,6 +85,7 @@ namespace GameHost
                     case "money": Game.Player.Money = int.Parse(rest); break;
                     case "wanted": Game.Player.WantedLevel = int.Parse(rest); break;
                     case "mask": HostPlayer.SetMask(rest.Equals("on", StringComparison.OrdinalIgnoreCase)); break;
+                    case "mission": HostPlayer.SetMission(rest.Equals("on", StringComparison.OrdinalIgnoreCase)); break;
                     case "time": World.CurrentTimeOfDay = new TimeSpan(int.Parse(rest), 0, 0); break;
                     case "spawn": HostPlayer.Spawn(rest); break;
                     case "enter": HostPlayer.Enter(); break;

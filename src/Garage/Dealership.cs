@@ -32,7 +32,7 @@ namespace Garage
         private Model salesman_model;
         public Vehicle test_driven_car;
         public int test_driven_car_id;
-        private DateTime startTime;
+        private int startTime;
         public List<bool> purchased_status = new List<bool> { };
         public List<Vehicle> cars = new List<Vehicle> { };
         public int timeout = 10;
@@ -603,7 +603,7 @@ namespace Garage
                     // The button stays disabled for the rest of the session, so each car can be
                     // test-driven only once.
                     test_drive_btn.Enabled = false;
-                    this.startTime = DateTime.Now;
+                    this.startTime = Game.GameTime;
                     GTA.UI.Notification.Show("Wait for the ~b~salesman~w~ to enter the ~g~vehicle", false);
 
                 }
@@ -675,13 +675,13 @@ namespace Garage
             {
                 if (this.salesman.IsInVehicle(this.test_driven_car) && Game.Player.Character.IsInVehicle(this.test_driven_car))
                 {
-                    this.startTime = DateTime.Now;
+                    this.startTime = Game.GameTime;
                     this.test_driven_car.IsPositionFrozen = false;
                     this.test_driven_car.LockStatus = VehicleLockStatus.StickPlayerInside;
                     GTA.UI.Notification.Show("Test drive started! You have ~b~" + (this.test_drive_time / 60000).ToString() + "~w~ minutes to drive.", false);
                     this.test_driven_car.Repair();
                 }
-                else if ((DateTime.Now - this.startTime).TotalSeconds > this.timeout)
+                else if ((Game.GameTime - this.startTime) / 1000.0 > this.timeout)
                 {
                     this.salesman.Health = 200;
                     this.salesman.SetIntoVehicle(this.test_driven_car, VehicleSeat.Passenger);
@@ -690,7 +690,7 @@ namespace Garage
             }
             else if (this.test_drive && !this.test_driven_car.IsPositionFrozen)
             {
-                TimeSpan timeDiff = DateTime.Now - this.startTime;
+                TimeSpan timeDiff = TimeSpan.FromMilliseconds(Game.GameTime - this.startTime);
                 string secondsRemaining;
                 // Pads single-digit seconds with a leading zero, so 5 seconds left shows as 05.
                 if ((59 - timeDiff.Seconds) / 10 == 0)

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Timers;
 
 namespace Garage
 {
@@ -30,7 +29,8 @@ namespace Garage
         /// </summary>
         public List<Vehicle> cars = new List<Vehicle>();
         public List<int> car_ids = new List<int>();
-        private Timer autoSaveTimer;
+        /// <summary>Game time of the next autosave, or -1 while the player is not inside.</summary>
+        private int autoSaveDue = -1;
         /// <summary>
         /// Autosave period in milliseconds: 90000 ms is 90 seconds.
         /// </summary>
@@ -95,12 +95,6 @@ namespace Garage
             this.owned = owned;
             this.price = price;
             this.owner = owner;
-
-            // System.Timers.Timer raises Elapsed on a thread-pool thread, not on the script tick.
-            // It only runs between Start in the entry methods and Stop in the exit methods.
-            autoSaveTimer = new Timer(autoSaveInterval);
-            autoSaveTimer.Elapsed += OnAutoSave;
-            autoSaveTimer.AutoReset = true;
 
             // These casino IPLs are requested for every garage built, whatever its interior.
             Function.Call(Hash.REQUEST_IPL, "vw_casino_garage");
@@ -175,12 +169,14 @@ namespace Garage
             }
         }
 
-        // Autosave function
-        private void OnAutoSave(object sender, ElapsedEventArgs e)
+        // Autosave function, called by the script on every tick: saves once the period of game time has passed
+        public void AutoSaveTick()
         {
+            if (autoSaveDue < 0 || Game.GameTime < autoSaveDue) return;
+            autoSaveDue = Game.GameTime + autoSaveInterval;
             // Perform save operation
             GTA.UI.Notification.Show("Saving...");
-            // Runs on the timer thread while the player is inside. It saves every car in the lists
+            // Runs on the script's tick while the player is inside. It saves every car in the lists
             // in the same way as a manual exit does.
             SaveVehiclesFromGarage();
             GTA.UI.Notification.Show("~g~All vehicles saved!");
@@ -287,7 +283,7 @@ namespace Garage
                     }
                 }
 
-                autoSaveTimer.Start();
+                autoSaveDue = Game.GameTime + autoSaveInterval;
             }
 
             // Refreshed before the move so the interior is drawn when the ped arrives.
@@ -303,7 +299,7 @@ namespace Garage
             {
                 SaveVehiclesFromGarage();
                 UnloadVehiclesFromGarage();
-                autoSaveTimer.Stop();
+                autoSaveDue = -1;
             }
             // The position is set after the save and unload. Those run while the player is still
             // near the interior, and SaveVehicleConfig only writes cars within 200 units of it.
@@ -365,7 +361,7 @@ namespace Garage
                 // through the lists.
                 SaveVehicleConfig("scripts\\Garages&Dealerships\\SavedCars\\car" + car_id + ".ini", car, car_id);
 
-                autoSaveTimer.Start();
+                autoSaveDue = Game.GameTime + autoSaveInterval;
             }
 
             // Repeated for non-player peds, which skip the block above. For them the car joins the
@@ -386,7 +382,7 @@ namespace Garage
         {
             // Stops the autosave first so that a tick cannot save while the lists are being
             // changed.
-            autoSaveTimer.Stop();
+            autoSaveDue = -1;
 
             // Moved outside before UnloadVehiclesFromGarage below. Otherwise the 200-unit sweep
             // would delete the car being driven out.
@@ -427,10 +423,10 @@ namespace Garage
             save_file = ScriptSettings.Load("scripts\\Garages&Dealerships\\PlayerVehicles.ini");
             int number_of_lines = File.ReadLines("scripts\\Garages&Dealerships\\PlayerVehicles.ini").Count();
             int lastCarId = 1;
-            // Assumes about 8 lines per car section. The loop excludes the upper bound: 41 lines
-            // gives 41/8 = 5, so ids 1 to 4 are checked. The file must exist, or File.ReadLines
+            // Assumes about 8 lines per car section. The loop includes the upper bound: 41 lines
+            // gives 41/8 = 5, so ids 1 to 5 are checked. The file must exist, or File.ReadLines
             // throws.
-            for (int i = 1; i < (number_of_lines / 8); i++)
+            for (int i = 1; i <= (number_of_lines / 8); i++)
             {
                 string carModel = save_file.GetValue("CAR" + i.ToString(), "VEHICLEMODEL", "");
                 if (carModel != "" && carModel != "-1") { lastCarId = i; }

@@ -301,6 +301,7 @@ namespace Garage
             {
                 string defaultText = car.Mods.LicensePlate.Trim();
                 string caption = Game.GetUserInput(WindowTitle.EnterMessage20, defaultText, 7);
+                if (caption == null) { return; }
                 // Only A–Z, 0–9 and space are accepted, with the game limiting input to 7
                 // characters. Lowercase input is rejected rather than converted, and nothing is
                 // charged.

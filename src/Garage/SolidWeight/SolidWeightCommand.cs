@@ -58,7 +58,14 @@ namespace Garage.SolidWeight
           RhinoApp.WriteLine("Unable to calculate volume.");
           return Result.Failure;
         }
+
+        solid_object.Id = rhino_object.Id;
+        solid_object.Name = rhino_object.Name;
+        solid_object.Geometry = rhino_object.Geometry;
+        solid_objects.Add(solid_object);
       }
+      foreach (var solid_object in solid_objects)
+        RhinoApp.WriteLine("{0}: volume {1}", string.IsNullOrEmpty(solid_object.Name) ? solid_object.Id.ToString() : solid_object.Name, solid_object.MassProperties.Volume);
       return Result.Success;
     }
   }

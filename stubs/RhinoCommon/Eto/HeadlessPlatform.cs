@@ -28,10 +28,10 @@ namespace Rhino.UI
         HeadlessPlatform()
         {
             foreach (var type in new[] {
-                typeof(Application.IHandler), typeof(Panel.IHandler), typeof(Label.IHandler), typeof(TextBox.IHandler),
+                typeof(Application.IHandler), typeof(Panel.IHandler), typeof(Label.IHandler),
                 typeof(TextArea.IHandler), typeof(SearchBox.IHandler), typeof(Button.IHandler), typeof(TableLayout.IHandler),
-                typeof(StackLayout.IHandler), typeof(GridView.IHandler), typeof(TreeGridView.IHandler), typeof(GridColumn.IHandler),
-                typeof(ImageTextCell.IHandler), typeof(TextBoxCell.IHandler), typeof(CustomCell.IHandler), typeof(ImageView.IHandler),
+                typeof(GridView.IHandler), typeof(TreeGridView.IHandler), typeof(GridColumn.IHandler),
+                typeof(ImageTextCell.IHandler), typeof(TextBoxCell.IHandler), typeof(CustomCell.IHandler),
                 typeof(Drawable.IHandler), typeof(ContextMenu.IHandler), typeof(ButtonMenuItem.IHandler), typeof(SeparatorMenuItem.IHandler),
                 typeof(Dialog.IHandler), typeof(Form.IHandler), typeof(SelectFolderDialog.IHandler), typeof(Bitmap.IHandler),
                 typeof(SystemColors.IHandler) })

@@ -12,8 +12,13 @@ namespace Rhino.FileIO
         public void PopIndent() { if (m_depth > 0) m_depth--; }
         public void Print(string text)
         {
-            foreach (var line in text.Split('\n'))
-                m_text.Append(new string(' ', m_depth * IndentSize)).Append(line.TrimEnd('\r')).Append('\n');
+            // Each piece is a line; text that already ends in a newline adds no other.
+            var lines = text.Split('\n');
+            for (int i = 0; i < lines.Length - (text.EndsWith("\n") ? 1 : 0); i++)
+            {
+                var line = lines[i].TrimEnd('\r');
+                m_text.Append(line.Length > 0 ? new string(' ', m_depth * IndentSize) : "").Append(line).Append('\n');
+            }
         }
         public override string ToString() => m_text.ToString();
     }

@@ -10,9 +10,10 @@ namespace GTA
     {
         static Ped Me => World.State.PlayerPed;
 
-        /// <summary>Goes to a point; in a vehicle, drives it there.</summary>
+        /// <summary>Goes to a point (dropping what the player was tasked to do); in a vehicle, drives it there.</summary>
         public static void Goto(Vector3 point)
         {
+            Me.Tasks.Clear();
             if (Me.CurrentVehicle != null) Me.CurrentVehicle.Position = point;
             else Me.Position = point;
         }
@@ -28,6 +29,9 @@ namespace GTA
         {
             if (on) Me.Props[0] = 0; else Me.Props.Remove(0);
         }
+
+        /// <summary>The player starts (or ends) a story mission.</summary>
+        public static void SetMission(bool on) => World.State.MissionActive = on;
 
         /// <summary>A car of the model appears beside the player (3 m to the right).</summary>
         public static Vehicle Spawn(string model)

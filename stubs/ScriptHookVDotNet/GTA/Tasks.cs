@@ -1,5 +1,5 @@
 // Stand-in for the game's script host API: ped tasks (GTA.TaskInvoker, TaskSequence). A ped works through its
-// tasks in order as game time passes (World.Advance): entering and leaving vehicles, going to an entity,
+// tasks in order as game time passes (World.Advance): walking to and entering vehicles, leaving them, going to an entity,
 // driving to a point, wandering and fleeing.
 using System;
 using System.Collections.Generic;
@@ -47,11 +47,15 @@ namespace GTA
 
         public void ClearAll() => ped.Tasks.Clear();
 
-        /// <summary>A player can't get into a car locked for players.</summary>
+        /// <summary>Walks to the vehicle (1.5 m/s) until within 1 m, then gets in; a player can't get into a car locked for players.</summary>
         public void EnterVehicle(Vehicle vehicle, VehicleSeat seat, int timeout = -1) =>
             Give("enter vehicle", (p, ms) =>
             {
-                if (vehicle.Exists() && !(p.IsPlayer && vehicle.LockStatus == VehicleLockStatus.LockedForPlayer)) p.SetIntoVehicle(vehicle, seat);
+                if (!vehicle.Exists() || (p.IsPlayer && vehicle.LockStatus == VehicleLockStatus.LockedForPlayer)) return true;
+                Vector3 to = vehicle.Position - p.Position;
+                float step = 1.5f * ms / 1000f, left = to.Length() - 1f;
+                if (left > step) { p.Position = p.Position + to * (step / to.Length()); return false; }
+                p.SetIntoVehicle(vehicle, seat);
                 return true;
             });
 

@@ -13,6 +13,7 @@ namespace GTA
             Mods.PrimaryColor = (VehicleColor)info.Primary;
             Mods.SecondaryColor = (VehicleColor)info.Secondary;
             Mods.LicensePlate = World.RandomPlate();
+            if (info.IsBike) Mods.WheelType = VehicleWheelType.BikeWheels;
             foreach (int extra in info.Extras) Extras[extra] = extra == info.Extras[0];
         }
 

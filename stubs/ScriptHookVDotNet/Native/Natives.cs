@@ -9,7 +9,7 @@ using GTA.Math;
 
 namespace GTA.Native
 {
-    internal static class Natives
+    internal static partial class Natives
     {
         /// <summary>The arguments of one call, read by position.</summary>
         internal sealed class Args
@@ -143,6 +143,7 @@ namespace GTA.Native
             Do(Hash.SET_VEHICLE_INTERIOR_COLOUR, a => a.Mods(0).TrimColor = (VehicleColor)a.Int(1));
             Do(Hash.GET_VEHICLE_DASHBOARD_COLOUR, a => a.Out(1, (int)a.Mods(0).DashboardColor));
             Do(Hash.SET_VEHICLE_DASHBOARD_COLOUR, a => a.Mods(0).DashboardColor = (VehicleColor)a.Int(1));
+            VehicleModTexts();
         }
     }
 }
