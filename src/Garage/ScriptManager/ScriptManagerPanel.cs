@@ -23,8 +23,9 @@ namespace Garage.ScriptManager
 
     public static void Register()
     {
-      // Registered once, not per document: the script folder belongs to the application.
-      Panels.RegisterPanel(GaragePlugin.Instance, typeof(ScriptManagerPanel), "ScriptManager", System.Reflection.Assembly.GetExecutingAssembly(), $"{nameof(Garage)}.Resources.ScriptManager.svg", PanelType.System);
+      var assembly = System.Reflection.Assembly.GetExecutingAssembly();
+      var resource = $"{nameof(Garage)}.Resources.ScriptManager.svg";
+      Panels.RegisterPanel(GaragePlugin.Instance, typeof(ScriptManagerPanel), "ScriptManager", assembly, resource, PanelType.PerDoc);
     }
 
     public ScriptManagerPanel()

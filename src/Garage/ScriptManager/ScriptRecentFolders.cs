@@ -11,7 +11,6 @@ namespace Garage.ScriptManager
   /// </summary>
   class ScriptRecentFolders
   {
-    const int MaxCount = 10;
     readonly List<string> m_folders = new List<string>();
 
     public IReadOnlyList<string> Folders => m_folders;
@@ -21,16 +20,14 @@ namespace Garage.ScriptManager
       m_folders.Clear();
       var settings = PersistentSettings.RhinoAppSettings.AddChild("ScriptManager");
       if (settings.TryGetStringList("RecentFolders", out var folders))
-        m_folders.AddRange(folders.Distinct(StringComparer.Ordinal).Take(MaxCount));
+        m_folders.AddRange(folders.Distinct(StringComparer.Ordinal));
     }
 
-    /// <summary>Moves the folder to the front, dropping the oldest past the limit, and saves the list.</summary>
+    /// <summary>Moves the folder to the front and saves the list.</summary>
     public void Add(string folder)
     {
       m_folders.Remove(folder);
       m_folders.Insert(0, folder);
-      if (m_folders.Count > MaxCount)
-        m_folders.RemoveRange(MaxCount, m_folders.Count - MaxCount);
       PersistentSettings.RhinoAppSettings.AddChild("ScriptManager").SetStringList("RecentFolders", m_folders.ToArray());
     }
   }
