@@ -811,7 +811,7 @@ namespace Garage
                 else { extraItem.AltTitle = "$1000"; }
                 int current_idx = neonIndex;
                 // Removing a neon is free and refunds nothing. Fitting one costs $1000 and saves
-                // the garage first.
+                // the garage once it is fitted.
                 extraItem.Activated += (sender, e) =>
                 {
                     if (car.Mods.IsNeonLightsOn((VehicleNeonLight)current_idx))
@@ -822,10 +822,10 @@ namespace Garage
                     else if (Game.Player.Money >= 1000)
                     {
                         Game.Player.Money = Game.Player.Money - 1000;
-                        SaveGarageCars();
                         Game.DoAutoSave();
                         extraItem.AltTitle = "~g~Equipped";
                         car.Mods.SetNeonLightsOn((VehicleNeonLight)current_idx, true);
+                        SaveGarageCars();
                         Notification.Show("~g~Upgrade Purchased for $" + 1000.ToString());
                     }
                     else { Notification.Show("~r~You can't afford this upgrade"); }
@@ -1241,7 +1241,6 @@ namespace Garage
                             if (Game.Player.Money >= price)
                             {
                                 Game.Player.Money = Game.Player.Money - price;
-                                SaveGarageCars();
                                 Notification.Show("Bought upgrade for ~g~$" + price.ToString());
                                 Game.DoAutoSave();
                             }
@@ -1295,6 +1294,7 @@ namespace Garage
                                     Function.Call<bool>(Hash.TOGGLE_VEHICLE_MOD, car.Handle, modIndex, true);
                                 }
                             }
+                            SaveGarageCars();
 
                             int innerindex = -1;
                             foreach (NativeItem innerItem in options)

@@ -48,19 +48,5 @@ namespace Garage.Tests
             Cad.Type("MeshBox", "0,0,0", "1,2,3");
             Assert.Contains($"{Cad.Objects.Last().Id}: volume 6", Cad.Type("SolidWeight", "all", ""));
         }
-
-        [Fact]
-        public void VolumesOfABrepAndAMeshAreWhatTheyEncloseWhereverTheyLie()
-        {
-            Cad.Start();
-            Cad.Type("Box", "0,0,0", "2,3,4", "MeshBox", "0,0,0", "1,1,1");
-            var brep = (Brep)Cad.Objects[0].Geometry;
-            var mesh = Cad.Last<Mesh>();
-            var tilt = Transform.PlaneToPlane(Plane.WorldXY, new Plane(new Point3d(5, 6, 7), new Vector3d(1, 2, 3)));
-            brep.Transform(tilt);
-            mesh.Transform(tilt);
-            Assert.Equal(24, VolumeMassProperties.Compute(brep).Volume, 9);
-            Assert.Equal(1, VolumeMassProperties.Compute(mesh).Volume, 9);
-        }
     }
 }

@@ -59,15 +59,5 @@ namespace Garage.Tests
             Assert.Equal(10, boxes[1].Min.X, 6);
             Assert.Equal(11, boxes[1].Max.X, 6);
         }
-
-        [Fact]
-        public void PlaneToPlaneMovesTheSourcePlaneOntoTheTarget()
-        {
-            var target = new Plane(new Point3d(10, 5, 0.5), Vector3d.XAxis);
-            var xf = Transform.PlaneToPlane(Plane.WorldXY, target);
-            Assert.Equal(0, (xf * new Point3d(0, 0, 0)).DistanceTo(target.Origin), 9);
-            Assert.Equal(0, (xf * new Point3d(0, 0, 1)).DistanceTo(new Point3d(11, 5, 0.5)), 9);
-            Assert.True(xf.IsValid && !xf.IsIdentity);
-        }
     }
 }

@@ -54,6 +54,7 @@ namespace Garage.Tests
                 Assert.Contains("Menu: Turbo - Install a turbocharger: > No Turbo [Equipped] | Turbocharged [$15000]", text);
                 Assert.Contains("No Turbo [$0] | > Turbocharged [Equipped]", text);
                 Assert.True(Function.Call<bool>(Hash.IS_TOGGLE_MOD_ON, car, 18));
+                Assert.Contains("Mod18=1", game.Read("SavedCars/car1.ini"));
                 Assert.Contains("Bought upgrade for ~g~$0", game.Play("up", "accept"));
                 Assert.False(Function.Call<bool>(Hash.IS_TOGGLE_MOD_ON, car, 18));
 
