@@ -128,6 +128,14 @@ namespace Garage
                 }
             }
             this.cars.Clear();
+            // A test drive ends with its car: the slot is free again once the showroom reloads.
+            if (this.test_drive)
+            {
+                this.purchased_status[this.test_driven_car_id] = false;
+                this.test_drive = false;
+                this.test_driven_car = null;
+                this.test_driven_car_id = -1;
+            }
             this.isLoaded = false;
         }
 
@@ -331,13 +339,19 @@ namespace Garage
                 {
                     if (Game.Player.Money >= originalPrice)
                     {
-                        Game.Player.Money -= originalPrice;
-                        // Money is taken and the game saved before the vehicle is created.
-                        Game.DoAutoSave();
                         // The vehicle is spawned 25 units south of the dealership only long enough
                         // to read its look into the save, then deleted; delivery happens later at
                         // GameTime + DeliveryTime seconds.
                         Vehicle veh = World.CreateVehicle(this.selected_model, this.Position - new Vector3(0.0f, 25.0f, 0.0f), 0.0f);
+                        // A listed model the game doesn't have gives no vehicle, and nothing is charged.
+                        if (veh == null)
+                        {
+                            GTA.UI.Notification.Show("~r~Model not available", false);
+                            return;
+                        }
+                        Game.Player.Money -= originalPrice;
+                        // Money is taken and the game saved once the vehicle is created.
+                        Game.DoAutoSave();
                         veh.Mods.PrimaryColor = this.vehicleColors[this.selected_color];
                         veh.Mods.SecondaryColor = this.vehicleColors[this.selected_color];
                         veh.Mods.PearlescentColor = this.vehicleColors[this.selected_color];

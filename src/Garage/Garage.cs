@@ -507,11 +507,13 @@ namespace Garage
             {
                 Vector3 j = new Vector3(795.7976f, -3003.019f, -68.9998f);
 
+                // The IPL that holds the warehouse is requested before the id lookup, which finds
+                // no interior there without it.
+                Function.Call(Hash.REQUEST_IPL, "reh_int_placement_sum2_interior_0_dlc_int_03_sum2_milo_");
+
                 interiorID = Function.Call<int>(Hash.GET_INTERIOR_AT_COORDS, j.X, j.Y, j.Z);
 
                 Function.Call(Hash.REFRESH_INTERIOR, interiorID);
-
-                Function.Call(Hash.REQUEST_IPL, "reh_int_placement_sum2_interior_0_dlc_int_03_sum2_milo_");
                 Function.Call(Hash.ACTIVATE_INTERIOR_ENTITY_SET, interiorID, "entity_set_light_option_1");
                 Function.Call(Hash.ACTIVATE_INTERIOR_ENTITY_SET, interiorID, "entity_set_light_option_2");
                 Function.Call(Hash.ACTIVATE_INTERIOR_ENTITY_SET, interiorID, "entity_set_light_option_3");
@@ -559,11 +561,11 @@ namespace Garage
             {
                 Vector3 j = new Vector3(-1266.317f, -2969.229f, -48.48948f);
 
-                interiorID = Function.Call<int>(Hash.GET_INTERIOR_AT_COORDS, j.X, j.Y, j.Z);
-
-                // The IPL is requested after the id lookup. The lookup can therefore return 0 if
-                // the hangar was not already loaded.
+                // The IPL is requested before the id lookup, which finds no interior there
+                // without it.
                 Function.Call(Hash.REQUEST_IPL, "sm_smugdlc_interior_placement_interior_0_smugdlc_int_01_milo_");
+
+                interiorID = Function.Call<int>(Hash.GET_INTERIOR_AT_COORDS, j.X, j.Y, j.Z);
 
                 Function.Call(Hash.ACTIVATE_INTERIOR_ENTITY_SET, interiorID, "set_tint_shell");
                 Function.Call(Hash.ACTIVATE_INTERIOR_ENTITY_SET, interiorID, "set_floor_2");

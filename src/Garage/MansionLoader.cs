@@ -54,9 +54,8 @@ namespace Garage
             {
                 if (!IsIPLActive("apa_ch2_04_mansion_original")) LoadIPL("apa_ch2_04_mansion_original");
                 if (!IsIPLActive("apa_ch2_04_props_original")) LoadIPL("apa_ch2_04_props_original");
-                // The grass IPL is removed here just as LoadVinewoodMansion removes it, so it is
-                // never active alongside the original mansion or the variant IPLs.
-                if (IsIPLActive("apa_ch2_04_mansion_grass")) UnloadIPL("apa_ch2_04_mansion_grass");
+                // The grass IPL belongs to the originals: LoadVinewoodMansion removes it with them.
+                if (!IsIPLActive("apa_ch2_04_mansion_grass")) LoadIPL("apa_ch2_04_mansion_grass");
             }
         }
 
@@ -134,7 +133,7 @@ namespace Garage
                 ApplyMansionStyle(MansionLocation.Tongva);
             }
 
-            Vector3 pos = new Vector3(-1520f, 857f, 181f);
+            Vector3 pos = new Vector3(-2586.065f, 1909.995f, 166.37f);
             // Both calls take the same mansion position; they run after every variant change,
             // whether Generic or Private.
             Function.Call((GTA.Native.Hash)0x07503F7948F491A7, pos.X, pos.Y, pos.Z);

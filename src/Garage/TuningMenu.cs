@@ -322,7 +322,7 @@ namespace Garage
             BodyworkMenu.Add(PlateTypeButton);
             PlateTypeOptions = new List<NativeItem>() {
                 new NativeItem("White & Blue 1"), new NativeItem("Black & Yellow"),
-                new NativeItem("Blue & Yellow"), new NativeItem("White & Blue 1"),
+                new NativeItem("Blue & Yellow"), new NativeItem("White & Blue 2"),
                 new NativeItem("SA Exempt"), new NativeItem("North Yankton"),
                 new NativeItem("ECola"), new NativeItem("Las Venturas"),
                 new NativeItem("Liberty City"), new NativeItem("LS Car Meet"),
@@ -352,7 +352,7 @@ namespace Garage
             // These mod slots are left out of the bodywork loop because they are handled by their
             // own menus here or are not body parts. Slots 0–49 are scanned, and only those the
             // vehicle actually supports (count > 0) get a menu.
-            List<int> mods_to_skip = new List<int>() { 11, 12, 13, 14, 15, 16, 17, 18, 20, 22, 48 };
+            List<int> mods_to_skip = new List<int>() { 11, 12, 13, 14, 15, 16, 17, 18, 20, 22, 23, 24, 48 };
             BodyModButtons = new List<NativeItem>();
             BodyModMenus = new List<NativeMenu>();
             for (int i = 0; i < 50; i++)
@@ -479,7 +479,8 @@ namespace Garage
                         string displayName = Function.Call<string>((Hash)8886306764405083250, labelName);
 
                         bool labelExists = Function.Call<bool>(Hash.DOES_TEXT_LABEL_EXIST, labelName);
-                        if (labelExists) { modMenuItems.Add(new NativeItem(displayName)); }
+                        // A rim with no text keeps its row, because the row number is the rim's mod index.
+                        modMenuItems.Add(new NativeItem(labelExists ? displayName : "Rim " + (k + 1).ToString()));
 
                     }
 
@@ -496,6 +497,7 @@ namespace Garage
                     RimsMenu.Visible = false;
                     rimMenu.Closed += (sender1, e1) =>
                     {
+                        MainObjectPool.Remove(rimMenu);
                         isWheelSubMenuOpen = false;
                         rimMenu.Visible = false;
                         RimsMenu.Visible = true;
@@ -844,12 +846,14 @@ namespace Garage
             };
 
             List<bool> extraOptions = new List<bool>();
+            List<int> extraIds = new List<int>();
             for (int i = 0; i < 20; i++)
             {
                 if (car.ExtraExists(i))
                 {
                     bool extraEquipped = car.IsExtraOn(i);
                     extraOptions.Add(extraEquipped);
+                    extraIds.Add(i);
                 }
             }
 
@@ -871,7 +875,8 @@ namespace Garage
                     NativeItem extraItem = new NativeItem("Extra " + extraIndex.ToString());
                     if (isEquipped) { extraItem.AltTitle = "~g~On"; }
                     else { extraItem.AltTitle = "~r~Off"; }
-                    int current_idx = extraIndex;
+                    // The row toggles the extra it was made for; the game's extra ids can have gaps.
+                    int current_idx = extraIds[extraIndex - 1];
                     extraItem.Activated += (sender, e) =>
                     {
 
@@ -1169,7 +1174,7 @@ namespace Garage
                         if ((originalwheeltype != -1 && originalwheeltype == (int)car.Mods.WheelType) || originalwheeltype == -1)
                         {
                             Function.Call(Hash.SET_VEHICLE_MOD, car.Handle, modIndex, equipped_tune, CustomTires);
-                            if (car.IsBike) { Function.Call(Hash.SET_VEHICLE_MOD, car.Handle, 24, equipped_tune, CustomTires); }
+                            if (car.IsBike && modIndex == 23) { Function.Call(Hash.SET_VEHICLE_MOD, car.Handle, 24, equipped_tune, CustomTires); }
                         }
                         else if (originalwheeltype != -1)
                         {

@@ -17,6 +17,8 @@ namespace LemonUI
             if (!menus.Contains(menu)) menus.Add(menu);
         }
 
+        public void Remove(NativeMenu menu) => menus.Remove(menu);
+
         public bool AreAnyVisible => menus.Any(m => m.Visible);
 
         public void Process()

@@ -93,6 +93,14 @@ namespace Garage.Tests
                 Assert.Contains("Notification: You are wanted.", game.Play("wanted 1", "tick"));
                 Assert.Equal(Slots[0], CarAt(0).Position);
             }
+            using (var game = new GameSession())
+            {
+                // A mission ends the test drive with its car: afterwards the car is back for sale.
+                game.Play("tick", AtSlot[0], "tick", "key E", "down", "accept", "tick 30", "mission on", "tick");
+                string text = game.Play("mission off", "tick", AtSlot[0], "tick");
+                Assert.Contains("Help: Press ~INPUT_CONTEXT~ to check out the car", text);
+                Assert.DoesNotContain("end the test drive", text);
+            }
         }
 
         [Fact]
@@ -141,6 +149,14 @@ namespace Garage.Tests
                 Assert.Contains("Notification: Your new ~b~Zephyr~w~ has been ~g~added~w~ to your ~y~garage~w~!", game.Play("wait 2"));
                 Assert.Contains("> Zephyr", game.Play("key I", "accept"));
             }
+            // A listed model the game doesn't have: nothing is charged.
+            using (var game = new GameSession(prepare: g => g.Edit("DealerList.ini", "modelname=vireo", "modelname=nonesuch")))
+            {
+                game.Play("tick", "goto -40 -1105 26.4", "tick");
+                string text = game.Play(GoToSalesman(), "tick", "key E", "accept", "input nonesuch", "accept", "down", "down", "down", "down", "accept");
+                Assert.Contains("Notification: ~r~Model not available", text);
+                Assert.Equal(100000, Game.Player.Money);
+            }
         }
 
         [Fact]
@@ -157,6 +173,11 @@ namespace Garage.Tests
                 Assert.NotNull(CarAt(0));
                 Assert.DoesNotContain("restocked", game.Play("time 12", "tick"));
                 Assert.Contains("restocked", game.Play("time 6", "tick"));
+            }
+            using (var game = new GameSession(prepare: g => g.Edit("Settings.ini", "RestockTime=6", "RestockTime=23")))
+            {
+                Assert.Contains("restocked", game.Play("tick", "time 23", "tick", "time 12", "tick"));
+                Assert.Contains("restocked", game.Play("time 23", "tick"));
             }
         }
 

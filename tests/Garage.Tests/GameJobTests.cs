@@ -92,6 +92,31 @@ namespace Garage.Tests
         }
 
         [Fact]
+        public void TheSpawnListHoldsTheCarsThatAreOutAndNoOthers()
+        {
+            using (var game = new GameSession())
+            {
+                game.Play("tick");
+                string[] models = { "kestrel", "vireo", "zephyr" };
+                for (int i = 0; i < 3; i++)
+                {
+                    game.Play($"goto {50 + 100 * i} 50 30", "spawn " + models[i], "enter");
+                    SaveVehicle(game, models[i], i == 0);
+                    game.Play("leave");
+                }
+                // The game removes the first and the last: only the one between them is still out.
+                foreach (Vehicle car in World.GetAllVehicles()) if (car.DisplayName != "VIREO") car.Delete();
+                Assert.Contains("Menu: Garage - No garage: > kestrel | vireo (disabled) | zephyr", game.Play("tick", "tick", "key I", "accept"));
+
+                // A saved car whose model the game lacks is not spawned.
+                File.WriteAllText(game.DataFile("SavedCars/car1.ini"), game.Read("SavedCars/car1.ini").Replace("Model=" + new Model("kestrel").Hash, "Model=12345"));
+                string text = game.Play("back", "back", "key I", "accept", "accept", "tick");
+                Assert.Contains("Notification: ~r~Error: Invalid vehicle model", text);
+                Assert.DoesNotContain("stopped", text);
+            }
+        }
+
+        [Fact]
         public void ACarStillBeingDeliveredIsNotInTheGarageMenu()
         {
             using (var game = new GameSession())

@@ -64,6 +64,7 @@ namespace Garage.Tests
                 // The constructor patched the mansion terrain.
                 Assert.True(Function.Call<bool>(Hash.IS_IPL_ACTIVE, "hei_ch1_09_mansion_generic"));
                 Assert.True(Function.Call<bool>(Hash.IS_IPL_ACTIVE, "hei_ch1_06e_mansion_original"));
+                Assert.True(Function.Call<bool>(Hash.IS_IPL_ACTIVE, "apa_ch2_04_mansion_grass"));
             }
         }
 

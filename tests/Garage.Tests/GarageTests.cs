@@ -36,6 +36,7 @@ namespace Garage.Tests
                 Assert.Contains("Notification: Garage purchased for ~g~$75000", text);
                 Assert.Contains("Player: franklin at (795.8, -3003.02, -69)", text);
                 Assert.Contains("Blip: Docks Warehouse (sprite 50, Franklin)", text);
+                Assert.Contains("Interior: 289537, entity sets: entity_set_light_option_1, entity_set_light_option_2, entity_set_light_option_3, entity_set_tint_options", text);
                 Assert.Equal(25000, Game.Player.Money);
                 Assert.Equal("true", (string)GarageXml(game, 2).Element("Owned"));
                 Assert.Equal("Franklin", (string)GarageXml(game, 2).Element("Owner"));

@@ -41,6 +41,9 @@ namespace Garage.Tests
                 string text = game.Play("key H", "down", "accept", "down", "down", "accept", "back", "down", "accept");
                 Assert.Contains("> None [Equipped] | Basic [$7000] | Upgraded [$14000] | Bulletproof [$21000] | Stops a .50 Cal [$28000] | Tank armor [$35000]", text);
                 Assert.Contains("Menu: Spoiler - Spoiler options: > Stock Spoiler [Equipped] | Lip Spoiler [$500] | Ducktail [$1000] | Race Wing [$1500]", text);
+                // A rim with no text keeps its place, so each rim is priced and fitted by its own index.
+                text = game.Play("back", "back", "down", "accept", "accept", "accept");
+                Assert.Contains("Sport Spoke [$400] | Rim 3 [$600] | Sport Star [$800]", text);
             }
         }
 
@@ -84,6 +87,26 @@ namespace Garage.Tests
                 Assert.Contains("Apply Current Color [Equipped] (disabled) | > Color <Black>", game.Play("left"));
                 Assert.Contains("Menu: closed", game.Play("right", "right", "leave", "tick", "tick"));
                 Assert.Equal(0, (int)car.Mods.PearlescentColor);
+            }
+            using (var game = new GameSession())
+            {
+                // On a bike, closing a menu other than the rims leaves the rear wheel alone.
+                Vehicle bike = DriveIntoGarage(game, "sparrow");
+                Function.Call(Hash.SET_VEHICLE_MOD, bike, 24, 2, false);
+                game.Play("key H", "accept", "accept", "back");
+                Assert.Equal(2, Mod(bike, 24));
+            }
+        }
+
+        [Fact]
+        public void EachExtraRowTogglesItsOwnExtra()
+        {
+            using (var game = new GameSession())
+            {
+                Vehicle van = DriveIntoGarage(game, "hauler");   // extras 2 (on) and 5 (off)
+                string text = game.Play("key H", "up", "accept", "down", "accept");
+                Assert.Contains("Menu: Extras - Vehicle extras: Extra 1 [On] | > Extra 2 [On]", text);
+                Assert.True(van.IsExtraOn(5) && van.IsExtraOn(2));
             }
         }
 

@@ -11,14 +11,19 @@ namespace Commands.ScriptManager
   class ScriptItem : ViewModel
   {
     private static Image g_python;
+    private static readonly object g_pythonLock = new object();
     private Image m_image;
 
     public ScriptItem(string path)
     {
       FullPath = path;
       Title = Path.GetFileNameWithoutExtension(path);
-      if (null == g_python)
-        g_python = LoadDefaultImage();
+      // Items are made on several threads at once; the icon is loaded by one of them.
+      lock (g_pythonLock)
+      {
+        if (null == g_python)
+          g_python = LoadDefaultImage();
+      }
     }
 
     public string FullPath { get; private set; }

@@ -17,6 +17,7 @@ namespace Garage.Commands
         /// </summary>
         private readonly RhinoDoc m_doc;
         private readonly LayerWalkerConduit m_conduit;
+        private TreeGridItem m_current_item;
 
         public LayerTreeView(RhinoDoc doc, LayerWalkerConduit conduit)
         {
@@ -63,9 +64,10 @@ namespace Garage.Commands
                     e.Font = Eto.Drawing.SystemFonts.Default();
             };
 
-            // Building the tree also sets SelectedItem to the current layer's item, because
-            // CreateLayerItem does this as it goes.
+            // Building the tree finds the current layer's item, which is selected once the tree
+            // holds it.
             DataStore = GetLayerItems();
+            SelectedItem = m_current_item;
         }
 
         /// <summary>
@@ -100,10 +102,10 @@ namespace Garage.Commands
                     Tag = layer.Index
                 };
                 parent.Children.Add(item);
-                // Selecting an item here can raise SelectedItemChanged, which pushes the layer
-                // index to the conduit and redraws.
+                // Selecting this item once the tree is built raises SelectedItemChanged, which
+                // pushes the layer index to the conduit and redraws.
                 if (layer.Index == m_doc.Layers.CurrentLayerIndex)
-                    SelectedItem = item;
+                    m_current_item = item;
 
                 // Recursion follows the parent/child links, so the nesting depth equals the layer
                 // hierarchy depth.

@@ -107,6 +107,7 @@ namespace Garage.Commands
     {
         readonly RhinoDoc m_doc;
         readonly LayerWalkerConduit m_conduit;
+        LayerTreeGridItem m_current_item;
 
         public LayerTreeGridView(RhinoDoc doc, LayerWalkerConduit conduit)
         {
@@ -152,6 +153,7 @@ namespace Garage.Commands
             };
 
             DataStore = GetLayerItems();
+            SelectedItem = m_current_item;
         }
 
 #region Gather layer data
@@ -176,10 +178,10 @@ namespace Garage.Commands
 
             var item = new LayerTreeGridItem(layer);
             parent.Children.Add(item);
-            // Preselects the current layer's row so the initial selection matches the conduit's
-            // starting layer.
+            // The current layer's row is selected once the tree is built, so the initial selection
+            // matches the conduit's starting layer.
             if (layer.Index == m_doc.Layers.CurrentLayerIndex)
-                SelectedItem = item;
+                m_current_item = item;
 
             var children = GetChildLayers(layer);
             foreach (var child in children)
@@ -474,6 +476,7 @@ namespace Garage.Commands
             // Redrawing after disabling brings back every hidden object.
             m_conduit.Enabled = false;
             m_doc.Views.Redraw();
+            RhinoDoc.CloseDocument -= OnCloseDocument;
         }
 
         private TableLayout CreateLayout()

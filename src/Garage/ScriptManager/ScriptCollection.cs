@@ -156,6 +156,7 @@ namespace Garage.ScriptManager
     public void ClearFilterText()
     {
       m_filterText = null;
+      FilterCollection();
     }
     #endregion
 

@@ -13,6 +13,7 @@ namespace Garage.ScriptManager
     static Image g_imageVB;
     static Image g_imagePY;
     static Image g_imageCS;
+    static readonly object g_imageLock = new object();
 
     public ScriptItem(string path)
     {
@@ -27,13 +28,16 @@ namespace Garage.ScriptManager
       else if (path.EndsWith(".rvb"))
         Language = ScriptLanguage.RhinoScript;
 
-      // Icons are loaded once and shared by every item.
-      if (null == g_imagePY)
-        g_imagePY = LoadDefaultImage(ScriptLanguage.Python);
-      if (null == g_imageCS)
-        g_imageCS = LoadDefaultImage(ScriptLanguage.CSharp);
-      if (null == g_imageVB)
-        g_imageVB = LoadDefaultImage(ScriptLanguage.RhinoScript);
+      // Icons are loaded once and shared by every item. Items are made on several threads at once.
+      lock (g_imageLock)
+      {
+        if (null == g_imagePY)
+          g_imagePY = LoadDefaultImage(ScriptLanguage.Python);
+        if (null == g_imageCS)
+          g_imageCS = LoadDefaultImage(ScriptLanguage.CSharp);
+        if (null == g_imageVB)
+          g_imageVB = LoadDefaultImage(ScriptLanguage.RhinoScript);
+      }
     }
 
     public string FullPath { get; private set; }

@@ -222,6 +222,10 @@ namespace Garage.WhatPanel
 
     void OnSelectObjects(object sender, Rhino.DocObjects.RhinoObjectSelectionEventArgs args)
     {
+      // Selection events come from every open document; this panel follows its own.
+      if (args.Document.RuntimeSerialNumber != DocumentSerialNumber)
+        return;
+
       var selected_objects = SelectedObjects;
       // Null objects are skipped. Duplicate ids collapse in the set.
       foreach (var rhino_object in args.RhinoObjects)
@@ -236,6 +240,9 @@ namespace Garage.WhatPanel
 
     public void OnDeselectObjects(object sender, Rhino.DocObjects.RhinoObjectSelectionEventArgs args)
     {
+      if (args.Document.RuntimeSerialNumber != DocumentSerialNumber)
+        return;
+
       var selected_objects = SelectedObjects;
       foreach (var rhino_object in args.RhinoObjects)
       {
@@ -248,6 +255,9 @@ namespace Garage.WhatPanel
 
     public void OnDeselectAllObjects(object sender, Rhino.DocObjects.RhinoDeselectAllObjectsEventArgs args)
     {
+      if (args.Document.RuntimeSerialNumber != DocumentSerialNumber)
+        return;
+
       // Clears at once instead of waiting for idle.
       Reset();
     }

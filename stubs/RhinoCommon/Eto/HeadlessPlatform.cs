@@ -115,6 +115,11 @@ namespace Rhino.UI
                         rows.CollectionChanged += OnRowsChanged;
                     Select(Enumerable.Empty<int>());
                     return null;
+                case "set_DataStore" when Widget is TreeGridView:
+                    // A new tree drops the selection, as a new list does in a grid.
+                    m_state["DataStore"] = args[0];
+                    m_state["SelectedItem"] = null;
+                    return null;
                 case "get_SelectedItems":
                     if (Widget is TreeGridView)
                         return Get<object>("SelectedItem") == null ? new object[0] : new[] { Get<object>("SelectedItem") };

@@ -88,7 +88,7 @@ namespace GTA
             Car("bramble", "Bramble", VehicleClass.Compacts, 64, 111, new[] { 1 }),
             Car("granite", "Granite", VehicleClass.SUVs, 0, 0, new[] { 1, 2 }),
             Car("thunder", "Thunder", VehicleClass.Muscle, 38, 0, new int[0], 3),
-            Car("hauler", "Hauler", VehicleClass.Vans, 111, 111, new[] { 1, 2, 3 }),
+            Car("hauler", "Hauler", VehicleClass.Vans, 111, 111, new[] { 2, 5 }),
             new ModelInfo { Name = "sparrow", Hash = Model.HashName("sparrow"), IsVehicle = true, LocalizedName = "Sparrow", Class = VehicleClass.Motorcycles, IsBike = true, ModCounts = BikeMods, Primary = 0, Secondary = 0 },
             Ped("michael", (int)PedHash.Michael),
             Ped("franklin", (int)PedHash.Franklin),

@@ -2,6 +2,7 @@
 // mods, rims (per wheel type) and liveries, and the game text a label stands for. The tuning menu reads them by hash:
 // a slot name by (vehicle, slot), a mod's label by (vehicle, slot, index), a livery's label by (vehicle, index),
 // a label's text by (label), which reads "NULL" for a label with no text; whether a label has text by (label).
+// The third rim of each wheel type has no text.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -23,7 +24,7 @@ namespace GTA
         };
 
         static readonly string[] RimCategories = { "Sport", "Muscle", "Lowrider", "SUV", "Offroad", "Tuner", "Bike", "Luxury", "Classic", "Custom", "Open", "Street", "Track" };
-        static readonly string[] RimStyles = { "Blade", "Spoke", "Mesh", "Star", "Split", "Dish", "Turbine", "Razor", "Twin", "Cross" };
+        static readonly string[] RimStyles = { "Blade", "Spoke", null, "Star", "Split", "Dish", "Turbine", "Razor", "Twin", "Cross" };
 
         /// <summary>Liveries with a name, by model; a null leaves that livery without text.</summary>
         static readonly Dictionary<string, string[]> Liveries = new Dictionary<string, string[]>
@@ -44,7 +45,7 @@ namespace GTA
                     for (int k = 0; k < names.Length; k++) if (names[k] != null) Text[LiveryLabel(model, k)] = names[k];
             }
             for (int type = 0; type < RimCategories.Length; type++)
-                for (int k = 0; k < RimStyles.Length; k++) Text[RimLabel(type, k)] = RimCategories[type] + " " + RimStyles[k];
+                for (int k = 0; k < RimStyles.Length; k++) if (RimStyles[k] != null) Text[RimLabel(type, k)] = RimCategories[type] + " " + RimStyles[k];
         }
 
         static string Label(ModelInfo model, int slot, int index) => $"{model.DisplayName}_MOD{slot}_{index}";

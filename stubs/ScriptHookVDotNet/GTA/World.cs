@@ -14,6 +14,8 @@ namespace GTA
     {
         public int Id;
         public Vector3 Position;
+        /// <summary>The IPL that places the interior in the map, if it needs one.</summary>
+        public string Ipl;
         public HashSet<string> EntitySets = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         public Dictionary<string, int> Tints = new Dictionary<string, int>(StringComparer.OrdinalIgnoreCase);
     }
@@ -64,6 +66,8 @@ namespace GTA
         public WorldState()
         {
             World.State = this;
+            Interiors[289537].Ipl = "reh_int_placement_sum2_interior_0_dlc_int_03_sum2_milo_";
+            Interiors[260353].Ipl = "sm_smugdlc_interior_placement_interior_0_smugdlc_int_01_milo_";
             PlayerPed = new Ped(PedHash.Franklin, PlayerStart, 0f) { IsPersistent = true };
         }
     }

@@ -78,7 +78,8 @@ namespace GTA.Native
             On(Hash.GET_INTERIOR_AT_COORDS, a =>
             {
                 Vector3 p = a.Vec(0);
-                return S.Interiors.Values.Where(i => i.Position != Vector3.Zero && i.Position.DistanceTo(p) < 50f).Select(i => i.Id).FirstOrDefault();
+                return S.Interiors.Values.Where(i => i.Position != Vector3.Zero && (i.Ipl == null || S.Ipls.Contains(i.Ipl)) && i.Position.DistanceTo(p) < 50f)
+                    .Select(i => i.Id).FirstOrDefault();
             });
             Do(Hash.REFRESH_INTERIOR, a => { });
             Do(Hash.ACTIVATE_INTERIOR_ENTITY_SET, a => InteriorById(a.Int(0)).EntitySets.Add(a.Str(1)));
